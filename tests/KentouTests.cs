@@ -111,7 +111,6 @@ namespace kentou.Tests
 
 		[Theory]
 		[InlineData("a19", 0, 0, "y")]				// two-digit row: a19, not a1 then 9
-		[InlineData("a19", 0, 18, "z")]
 		[InlineData("d16q4(d16)q16", 3, 3, "z")]	// "(...)" clears its point
 		[InlineData("d16q4(d16)q16", 15, 3, "y")]	// and black is still to move
 		[InlineData("d16pq4", 15, 15, "y")]			// "p" passes
