@@ -617,36 +617,43 @@ namespace kentou
 			Regex r0 = new Regex("^[a-hj-u0-9\\(\\)]+$");
 			
 			kflist.Items.Clear();
-			//StreamReaderクラスのインスタンスを作成
-			StreamReader sr = new StreamReader(ekfnm, enc);
-			//ファイルの最後まで繰り返す
-			rec = sr.ReadLine();
-			cnt = 0;
-			// The 1000 limit matches the size of kfs and ukfs. Lines that do not match are skipped
-			// without taking a slot, so kflist indexes stay the same as kfs indexes.
-			while (rec != null && cnt < 1000) {
-				kfarr = rec.Split(',');
-				
-				if( kfarr.Length == 2 && kfarr[0].Length <= 200 && r0.IsMatch(kfarr[1])) {
-					kflist.Items.Add(kfarr[0]);
-					kfs[cnt] = kfarr[1];
-					setmk( "", cnt );
-					cnt ++;
-				}
-				
-				if( kfarr.Length == 3 && kfarr[0].Length <= 200 && r0.IsMatch(kfarr[1]) && r0.IsMatch(kfarr[2])) {
-					kflist.Items.Add(kfarr[0]);
-					kfs[cnt] = kfarr[1];
-					setmk( kfarr[2], cnt );
-					cnt ++;
-				}
-				//1行読み込む
+			StreamReader sr = null;
+			try {
+				//StreamReaderクラスのインスタンスを作成
+				sr = new StreamReader(ekfnm, enc);
+				//ファイルの最後まで繰り返す
 				rec = sr.ReadLine();
+				cnt = 0;
+				// The 1000 limit matches the size of kfs and ukfs. Lines that do not match are skipped
+				// without taking a slot, so kflist indexes stay the same as kfs indexes.
+				while (rec != null && cnt < 1000) {
+					kfarr = rec.Split(',');
+				
+					if( kfarr.Length == 2 && kfarr[0].Length <= 200 && r0.IsMatch(kfarr[1])) {
+						kflist.Items.Add(kfarr[0]);
+						kfs[cnt] = kfarr[1];
+						setmk( "", cnt );
+						cnt ++;
+					}
+				
+					if( kfarr.Length == 3 && kfarr[0].Length <= 200 && r0.IsMatch(kfarr[1]) && r0.IsMatch(kfarr[2])) {
+						kflist.Items.Add(kfarr[0]);
+						kfs[cnt] = kfarr[1];
+						setmk( kfarr[2], cnt );
+						cnt ++;
+					}
+					//1行読み込む
+					rec = sr.ReadLine();
+				}
+				kfcnt = cnt;
+			} catch (System.Exception e2) {
+				kfarr = e2.ToString().Split('\r');
+				MessageBox.Show(this, kfarr[0],
+				"エラー",MessageBoxButtons.OK,MessageBoxIcon.Exclamation);
+			} finally {
+				//閉じる
+				if( sr != null ) sr.Close();
 			}
-			kfcnt = cnt;
-			
-			//閉じる
-			sr.Close();
 
 		}
 

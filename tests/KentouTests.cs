@@ -65,6 +65,19 @@ namespace kentou.Tests
 			using (Board board = Start(Records(Sample))) {
 				board.Read(Records("Other,q16", "Marked,d16,q4"));
 				Assert.Equal(new[] { "Other", "Marked" }, Items(board.Records));
+
+				// A file that can't be read gives the error dialog, which the timer closes, and no crash.
+				string shown = null;
+				using (System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 100 }) {
+					timer.Tick += (s, e) => {
+						System.Windows.Forms.Form box = System.Windows.Forms.Application.OpenForms
+							.Cast<System.Windows.Forms.Form>().FirstOrDefault(f => f != board);
+						if (box != null) { shown = box.Text; box.Close(); }
+					};
+					timer.Start();
+					board.Read(Path.Combine(Path.GetTempPath(), "no such records file.txt"));
+				}
+				Assert.Equal("エラー", shown);
 			}
 		}
 
