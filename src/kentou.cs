@@ -296,7 +296,7 @@ namespace kentou
 		{
 			int col, i, pos, npos;
 			string kfc, bwn;
-			bool parn = false;
+			bool henka = false;
 			int fix_col = -1, fix_row = -1;
 			
 			Regex r0 = new Regex("^1[0-9]$");
@@ -339,14 +339,14 @@ namespace kentou
 								// Between "(" and ")" a coordinate clears its point instead of
 								// placing a stone, and the side to move does not change.
 								if( kk ) {
-									if( parn == false ) {
+									if( henka == false ) {
 										upImg( pos, i, "n");
 									}
 								} else {
 									// After a "u" each move becomes a numbered variation stone.
 									// ukfs[npos] keeps the text before this move with every "u"
 									// removed, so it can be replayed later as a plain move list.
-									if( parn == true ) { 
+									if( henka == true ) { 
 										ukfs[npos] = ru1.Replace(kf.Substring(0,col),"");
 										npos ++;
 										telist.Items.Add( kf.Substring( col, 3 ) );
@@ -362,7 +362,7 @@ namespace kentou
 										fix_row = i;
 									}
 									setBw();
-									if( parn == false ) {
+									if( henka == false ) {
 										// bwn follows only main-line moves, so it holds the side
 										// to move after the last main-line stone, not after the
 										// variation.
@@ -378,11 +378,11 @@ namespace kentou
 								i = 19 - System.Convert.ToByte( kf.Substring(col+1, 1) );
 
 								if( kk ) {
-									if( parn == false ) {
+									if( henka == false ) {
 										upImg( pos, i, "n");
 									}
 								} else {
-									if( parn == true ) { 
+									if( henka == true ) { 
 										ukfs[npos] = ru1.Replace(kf.Substring(0,col),"");
 										npos ++;
 										telist.Items.Add( kf.Substring( col, 2 ) );
@@ -395,7 +395,7 @@ namespace kentou
 										fix_row = i;
 									}
 									setBw();
-									if( parn == false ) {
+									if( henka == false ) {
 										bwn = bw;
 									}
 								}
@@ -412,14 +412,14 @@ namespace kentou
 							kk = false;
 							
 						} else if( kfc == "u" ) {
-							parn = true;
+							henka = true;
 
 						}
 					}
 					
 					// This stores the whole sequence after the last variation move, so selecting
 					// the last telist item also has a move list to load.
-					if( parn ) {
+					if( henka ) {
 						ukfs[npos] = ru1.Replace(kf.Substring(0,col),"");
 					}
 					
