@@ -469,19 +469,19 @@ namespace kentou
 
 			fnm = igohome+"/img/";
 			
-			string tmp;
+			string sk2gmn;
 			
-			tmp = System.Environment.GetEnvironmentVariable("SK2GMN");
+			sk2gmn = System.Environment.GetEnvironmentVariable("SK2GMN");
 			
 			defurl = kentouurl;
 			
 			// SK2GMN picks the review site: "mir" and "knm" use the mirror, and anything else uses
 			// kentouurl.
-			if( tmp == "mir") {
+			if( sk2gmn == "mir") {
 				defurl = kentoumirror;
-			} else if( tmp == "knt") {
+			} else if( sk2gmn == "knt") {
 				defurl = kentouurl;
-			} else if( tmp == "knm") {
+			} else if( sk2gmn == "knm") {
 				defurl = kentoumirror;
 			}
 			
